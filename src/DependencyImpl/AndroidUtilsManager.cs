@@ -1,0 +1,26 @@
+using Android.App;
+using NumbersAndCards.DependencyServices;
+using Xamarin.Essentials;
+
+namespace NumbersAndCards.Droid.DependencyImpl
+{
+    public class AndroidUtilsManager : IAppUtils
+    {
+        private Activity activity;
+
+        public void Initialize(Activity activity)
+        {
+            this.activity = activity;
+        }
+
+        /// <summary>
+        /// The flag is set before Finish, so it is already true while the activity winds down.
+        /// </summary>
+        public void ExitApp()
+        {
+            (activity as MainActivity).NeedKillActivity = true;
+
+            activity?.Finish();
+        }
+    }
+}
