@@ -15,6 +15,7 @@ using NumbersAndCards.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(NumbersAndCards.Droid.DependencyImpl.AchievementsManager))]
 namespace NumbersAndCards.Droid.DependencyImpl
 {
     /// <summary>

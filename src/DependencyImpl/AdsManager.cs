@@ -9,6 +9,7 @@ using Microsoft.AppCenter.Crashes;
 using NumbersAndCards.DependencyServices;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(NumbersAndCards.Droid.DependencyImpl.AdsManager))]
 namespace NumbersAndCards.Droid.DependencyImpl
 {
     /// <summary>

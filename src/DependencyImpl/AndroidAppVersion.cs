@@ -3,6 +3,7 @@ using Android.Content;
 using NumbersAndCards.DependencyServices;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(NumbersAndCards.Droid.DependencyImpl.AndroidAppVersion))]
 namespace NumbersAndCards.Droid.DependencyImpl
 {
     /// <summary>
@@ -26,7 +27,7 @@ namespace NumbersAndCards.Droid.DependencyImpl
 
         private Android.Content.PM.PackageInfo GetPackageInfo()
         {
-            var context = Application.Context;
+            var context = Android.App.Application.Context;
             if (context == null)
                 return null;
 

@@ -3,6 +3,7 @@ using NumbersAndCards.DependencyServices;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Dependency(typeof(NumbersAndCards.Droid.DependencyImpl.AndroidScreenLocationFetcher))]
 namespace NumbersAndCards.Droid.DependencyImpl
 {
     public class AndroidScreenLocationFetcher : IScreenLocationFetcher

@@ -2,6 +2,7 @@ using Android.App;
 using NumbersAndCards.DependencyServices;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(NumbersAndCards.Droid.DependencyImpl.AndroidUtilsManager))]
 namespace NumbersAndCards.Droid.DependencyImpl
 {
     public class AndroidUtilsManager : IAppUtils

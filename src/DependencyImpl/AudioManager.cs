@@ -8,6 +8,7 @@ using Directory = System.IO.Directory;
 using File = System.IO.File;
 using Path = System.IO.Path;
 
+[assembly: Xamarin.Forms.Dependency(typeof(NumbersAndCards.Droid.DependencyImpl.AudioManager))]
 namespace NumbersAndCards.Droid.DependencyImpl
 {
     /// <summary>

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(NumbersAndCards.Droid.DependencyImpl.InAppBillingManager))]
 namespace NumbersAndCards.Droid.DependencyImpl
 {
     public class InAppBillingManager : IInAppBillingManager

@@ -9,6 +9,7 @@ using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(LeaderboardManager))]
 namespace NumbersAndCards.Droid.DependencyImpl
 {
     public class LeaderboardManager : Java.Lang.Object, ILeaderboardManager
@@ -55,7 +56,7 @@ namespace NumbersAndCards.Droid.DependencyImpl
             {
                 currentAddScoreTry++;
                 accountManager.SignInInteractively();
-                var taskResult = await TaskUtils.WaitTask(() => !accountManager.IsSigning, checkTimeMs: 100, timeoutTimeMs: 5000);
+                var taskResult = await TaskUtils.WaitTask(() => !accountManager.IsSigning, delayCheck: 100, timeout: 5000);
 
                 if (taskResult)
                     return await AddScore(score);

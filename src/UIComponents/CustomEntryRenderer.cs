@@ -3,7 +3,7 @@ using System.ComponentModel;
 using Xamarin.Forms.Platform.Android;
 using RendererEntry = Xamarin.Forms.Entry;
 
-
+[assembly: Xamarin.Forms.ExportRenderer(typeof(RendererEntry), typeof(NumbersAndCards.Droid.UIComponents.CustomEntryRenderer))]
 namespace NumbersAndCards.Droid.UIComponents
 {
     /// <summary>

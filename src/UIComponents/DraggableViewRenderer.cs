@@ -9,6 +9,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using View = Xamarin.Forms.View;
 
+[assembly: ExportRenderer(typeof(DraggableView), typeof(NumbersAndCards.Droid.UIComponents.DraggableViewRenderer))]
 namespace NumbersAndCards.Droid.UIComponents
 {
     /// <summary>

@@ -5,6 +5,7 @@ using NumbersAndCards.Droid.UIComponents;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using ResizableLabel = NumbersAndCards.UIComponents.ResizableLabel;
+[assembly: ExportRenderer(typeof(ResizableLabel), typeof(ResizableLabelRenderer))]
 namespace NumbersAndCards.Droid.UIComponents
 {
     /// <summary>

@@ -1,0 +1,7 @@
+namespace NumbersAndCards.DependencyServices
+{
+    public interface IAppUtils
+    {
+        void ExitApp();
+    }
+}

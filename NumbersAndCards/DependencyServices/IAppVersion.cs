@@ -1,0 +1,8 @@
+namespace NumbersAndCards.DependencyServices
+{
+    public interface IAppVersion
+    {
+        string GetVersion();
+        int GetBuild();
+    }
+}

@@ -1,0 +1,9 @@
+namespace NumbersAndCards.DependencyServices
+{
+    public enum SignInFailReason
+    {
+        NoInternet,
+        GooglePlayNotAvailable,
+        Other
+    }
+}
