@@ -283,7 +283,7 @@ namespace NumbersAndCards.Droid.DependencyImpl
 
             SnapshotsClient snapshotsClient = null;
             ISnapshotContents snapshotContents = null;
-            bool success = true;
+            bool success = false;
 
             GoogleTaskImplementation<SnapshotsClient.DataOrConflict, ApiException> accountDataImplementation = new GoogleTaskImplementation<SnapshotsClient.DataOrConflict, ApiException>();
 
@@ -313,9 +313,8 @@ namespace NumbersAndCards.Droid.DependencyImpl
 
                 if (sucess)
                 {
-                    // A failed open falls through with success still true, because only the commit
-                    // result is assigned to success. Here a missing snapshot returns false
-                    // directly.
+                    // Only the commit result is assigned to success, so a failed open gives false.
+                    // Here a missing snapshot returns false directly.
                     if (!(accountDataImplementation.Result?.Data is ISnapshot snapshot))
                     {
                         return false;
@@ -325,8 +324,8 @@ namespace NumbersAndCards.Droid.DependencyImpl
                     // The data is serialized as compact JSON and stored as UTF-8 bytes. GetData
                     // reads it back with the same encoding.
                     string dataToSave = Newtonsoft.Json.JsonConvert.SerializeObject(data, Newtonsoft.Json.Formatting.None);
-                    // When WriteBytes returns false nothing is committed, and the method still
-                    // returns true.
+                    // When WriteBytes returns false nothing is committed, and the method returns
+                    // false.
                     if (snapshotContents.WriteBytes(Encoding.UTF8.GetBytes(dataToSave)))
                     {
                         ISnapshotMetadataChange metadataChange = new SnapshotMetadataChangeBuilder()
@@ -466,7 +465,7 @@ namespace NumbersAndCards.Droid.DependencyImpl
 
             SnapshotsClient snapshotsClient = null;
             ISnapshotContents snapshotContents = null;
-            bool success = true;
+            bool success = false;
 
             GoogleTaskImplementation<SnapshotsClient.DataOrConflict, ApiException> accountDataImplementation = new GoogleTaskImplementation<SnapshotsClient.DataOrConflict, ApiException>();
 
@@ -594,8 +593,8 @@ namespace NumbersAndCards.Droid.DependencyImpl
                 }
                 else
                 {
-                    // On failure IsSigning stays true, which makes GetAccountName's wait loop run
-                    // until its timeout.
+                    // Cleared on failure too, so GetAccountName's wait loop ends at once.
+                    IsSigning = false;
                     SignInFail?.Invoke(this, SignInFailReason.Other);
                 }
             }
@@ -639,9 +638,8 @@ namespace NumbersAndCards.Droid.DependencyImpl
                 currentGetAccountNameTry++;
                 SignInInteractively();
                 // Signing in interactively again returns immediately, so this polls every 100 ms
-                // for up to 5000 ms until IsSigning clears. OnActivityResult clears it on success,
-                // while a failed result leaves it set, so the wait then runs out and the name
-                // stays null.
+                // for up to 5000 ms until IsSigning clears. OnActivityResult clears it on either
+                // result, and the name is then fetched once more for the last signed-in account.
                 success = await TaskUtils.WaitTask(() => !IsSigning, 100, 5000);
                 if (success)
                 {
