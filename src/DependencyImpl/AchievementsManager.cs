@@ -181,7 +181,7 @@ namespace NumbersAndCards.Droid.DependencyImpl
             // The innermost call of a chain resets the counter, so the next call may retry again.
             currentUnlockTry = 0;
 
-            return true;
+            return result;
         }
 
         public async Task<bool> Increment(Achievements achievement, int value)
@@ -228,7 +228,7 @@ namespace NumbersAndCards.Droid.DependencyImpl
 
             currentIncrementTry = 0;
 
-            return true;
+            return result;
         }
 
         private bool IsAchievement(IAchievement x)
