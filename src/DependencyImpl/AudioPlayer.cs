@@ -65,7 +65,7 @@ namespace NumbersAndCards.Droid.DependencyImpl
                 // applied later in OnPrepared or Play.
                 if (this.playerState != PlayerStates.Released && this.playerState != PlayerStates.Stopped)
                 {
-                    this.mediaPlayer?.SetVolume(value, value);
+                    this.mediaPlayer?.SetVolume(volume, volume);
                 }
             }
         }
@@ -220,8 +220,7 @@ namespace NumbersAndCards.Droid.DependencyImpl
 
         public void Release()
         {
-            // A player that was never built returns here and keeps its Stopped state.
-            if (this.playerState == PlayerStates.Released || this.mediaPlayer == null)
+            if (this.playerState == PlayerStates.Released)
                 return;
 
             Stop();

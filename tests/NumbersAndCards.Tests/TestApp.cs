@@ -17,12 +17,19 @@ using Xunit;
 namespace NumbersAndCards.Tests
 {
     /// <summary>
-    /// Resets the stand-ins and launches MainActivity through the host, as Android starts the app.
+    /// Ends the app that an earlier test left running, resets the stand-ins and launches
+    /// MainActivity through the host, as Android starts the app.
     /// </summary>
     internal static class TestApp
     {
+        private static ActivityHost last;
+
         public static ActivityHost Launch()
         {
+            if (last?.Activity.IsFinishing == false)
+            {
+                last.Finish();
+            }
             PlayServices.Reset();
             CrossInAppBilling.Reset();
             Connectivity.NetworkAccess = NetworkAccess.Internet;
@@ -30,9 +37,9 @@ namespace NumbersAndCards.Tests
             Analytics.TrackedEvents.Clear();
             Crashes.TrackedErrors.Clear();
 
-            var host = new ActivityHost();
-            host.Launch(new MainActivity());
-            return host;
+            last = new ActivityHost();
+            last.Launch(new MainActivity());
+            return last;
         }
 
         public static T Get<T>() where T : class => DependencyService.Get<T>();
