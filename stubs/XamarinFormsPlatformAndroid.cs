@@ -81,9 +81,6 @@ namespace Xamarin.Forms.Platform.Android
             {
                 case NamedSize.Micro:
                     return 10;
-                case NamedSize.Small:
-                case NamedSize.Header:
-                    return 14;
                 case NamedSize.Medium:
                 case NamedSize.Body:
                 case NamedSize.Subtitle:
@@ -94,7 +91,7 @@ namespace Xamarin.Forms.Platform.Android
                 case NamedSize.Caption:
                     return 12;
                 default:
-                    return targetElementType == typeof(Label) ? 14 : 18;
+                    return 14;
             }
         }
 
