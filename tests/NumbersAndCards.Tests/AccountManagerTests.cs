@@ -20,14 +20,6 @@ namespace NumbersAndCards.Tests
             public int Points { get; set; }
         }
 
-        private static async Task<IAccountManager> SignedIn()
-        {
-            var account = TestApp.Get<IAccountManager>();
-            await account.SignIn();
-            await TestApp.WaitFor(() => account.IsSignedIn && !account.IsSigning);
-            return account;
-        }
-
         [Fact]
         public async Task SignInOpensTheScreenOnAFreshDeviceAndThenNeedsNoScreen()
         {
@@ -64,7 +56,7 @@ namespace NumbersAndCards.Tests
         public async Task SavedDataRoundTripsInEachScope()
         {
             TestApp.Launch();
-            var account = await SignedIn();
+            var account = await TestApp.SignIn();
 
             Assert.True(await account.SaveData(AccountManagerSavedDataScopes.Cards, new Cards { Values = new List<int> { 3, 7 } }));
             Assert.True(await account.SaveData(AccountManagerSavedDataScopes.Energy, new Energy { Points = 5 }));
@@ -110,7 +102,7 @@ namespace NumbersAndCards.Tests
             Assert.Null(await account.GetData<Energy>(scope));
             Assert.False(await account.RemoveData(scope));
 
-            await SignedIn();
+            await TestApp.SignIn();
             Connectivity.NetworkAccess = NetworkAccess.None;
             Assert.False(await account.SaveData(scope, new Energy()));
             Assert.Null(await account.GetData<Energy>(scope));

@@ -20,9 +20,7 @@ namespace NumbersAndCards.Tests
             PlayServices.AddAchievement("YOUR_ACHIEVEMENT_ID_15", "Maniac", "Play 10 games", 10);
             PlayServices.AddAchievement("AN_ID_NOT_IN_THE_MAP", "Other", "Not the game's");
             PlayServices.Leaderboards[LeaderboardId] = 0;
-            var account = TestApp.Get<IAccountManager>();
-            await account.SignIn();
-            await TestApp.WaitFor(() => account.IsSignedIn && !account.IsSigning);
+            await TestApp.SignIn();
             return host;
         }
 

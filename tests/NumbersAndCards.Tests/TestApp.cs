@@ -6,6 +6,7 @@ using Android.Gms.Common;
 using Android.Media;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
+using NumbersAndCards.DependencyServices;
 using NumbersAndCards.Droid;
 using Plugin.InAppBilling;
 using Xamarin.Essentials;
@@ -43,6 +44,14 @@ namespace NumbersAndCards.Tests
         }
 
         public static T Get<T>() where T : class => DependencyService.Get<T>();
+
+        public static async Task<IAccountManager> SignIn()
+        {
+            var account = Get<IAccountManager>();
+            await account.SignIn();
+            await WaitFor(() => account.IsSignedIn && !account.IsSigning);
+            return account;
+        }
 
         public static async Task WaitFor(Func<bool> condition)
         {
