@@ -112,23 +112,25 @@ namespace Android.Content.PM
     {
         private static readonly XNamespace AndroidNs = "http://schemas.android.com/apk/res/android";
 
+        private static readonly Lazy<XElement> manifest = new Lazy<XElement>(() => XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root);
+
         /// <summary>
-        /// The installed app's AndroidManifest.xml, which the build copies beside the program.
+        /// The installed app's AndroidManifest.xml, which the build copies beside the program; it
+        /// is read once.
         /// </summary>
-        internal static XElement Manifest => XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root;
+        internal static XElement Manifest => manifest.Value;
 
         public PackageInfo GetPackageInfo(string packageName, int flags)
         {
-            var manifest = Manifest;
-            if ((string)manifest.Attribute("package") != packageName)
+            if ((string)Manifest.Attribute("package") != packageName)
             {
                 throw new Java.Lang.Exception("Package not found: " + packageName);
             }
             return new PackageInfo
             {
                 PackageName = packageName,
-                VersionName = (string)manifest.Attribute(AndroidNs + "versionName"),
-                VersionCode = (int)manifest.Attribute(AndroidNs + "versionCode")
+                VersionName = (string)Manifest.Attribute(AndroidNs + "versionName"),
+                VersionCode = (int)Manifest.Attribute(AndroidNs + "versionCode")
             };
         }
     }
