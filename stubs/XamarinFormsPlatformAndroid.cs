@@ -251,11 +251,11 @@ namespace Xamarin.Forms.Platform.Android
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             base.OnElementPropertyChanged(sender, e);
-            if (e.PropertyName == "Text")
+            if (e.PropertyName == TextProperty.PropertyName)
             {
                 UpdateText();
             }
-            else if (e.PropertyName == "FontSize")
+            else if (e.PropertyName == FontSizeProperty.PropertyName)
             {
                 UpdateFontSize();
             }
