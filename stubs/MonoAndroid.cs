@@ -821,8 +821,8 @@ namespace Android.Media
         }
 
         /// <summary>
-        /// Reads the length of the WAV data from the file's header, then reports that the player is
-        /// prepared.
+        /// Reads the length of the WAV data from the file's header, then reports a moment later, as
+        /// Android does, that the player is prepared. Pause, Stop, Reset and Release drop the report.
         /// </summary>
         public void PrepareAsync()
         {
@@ -835,7 +835,11 @@ namespace Android.Media
             }
             Duration = (int)(BitConverter.ToInt32(bytes, chunk + 4) * 1000L / byteRate);
             position = 0;
-            preparedListener?.OnPrepared(this);
+            lock (lockObj)
+            {
+                timer?.Dispose();
+                timer = new Timer(_ => preparedListener?.OnPrepared(this), null, 10, Timeout.Infinite);
+            }
         }
 
         public void Start()

@@ -185,8 +185,10 @@ namespace NumbersAndCards.Droid.DependencyImpl
                         break;
 
                     // Playback begins in OnPrepared once the async prepare completes; until then
-                    // the state stays Stopped.
+                    // the state stays Stopped, and a second Play waits for the same prepare.
                     case PlayerStates.Stopped:
+                        if (this.mediaPlayer != null)
+                            break;
                         BuildPlayer();
                         this.mediaPlayer?.PrepareAsync();
                         break;
@@ -199,7 +201,8 @@ namespace NumbersAndCards.Droid.DependencyImpl
 
         public void Stop()
         {
-            if (this.playerState == PlayerStates.Released || this.playerState == PlayerStates.Stopped)
+            // A player still preparing is Stopped too, and is torn down here before it can start.
+            if (this.playerState == PlayerStates.Released || (this.playerState == PlayerStates.Stopped && this.mediaPlayer == null))
                 return;
 
             lock (this._lockObj)

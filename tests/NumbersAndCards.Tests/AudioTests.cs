@@ -25,7 +25,7 @@ namespace NumbersAndCards.Tests
             var mediaPlayer = MediaPlayer.Active.Single();
             Assert.Equal(player.FileSoundPath, mediaPlayer.DataSource);
             Assert.Equal(150, mediaPlayer.Duration);
-            Assert.True(mediaPlayer.IsPlaying);
+            await TestApp.WaitFor(() => mediaPlayer.IsPlaying);
 
             player.Pause();
             Assert.False(mediaPlayer.IsPlaying);
@@ -49,6 +49,7 @@ namespace NumbersAndCards.Tests
 
             var music = audio.AddAudioPlayer(2, TestApp.Wav(50), true);
             music.Play();
+            await TestApp.WaitFor(() => MediaPlayer.Active.Single().IsPlaying);
             music.Volume = 1.5f;
             Assert.Equal(1f, music.Volume);
             Assert.Equal(1f, MediaPlayer.Active.Single().Volume);
@@ -74,6 +75,24 @@ namespace NumbersAndCards.Tests
             Assert.Empty(audio.GetAudioPlayers());
             Assert.Empty(MediaPlayer.Active);
             Assert.Empty(Directory.GetFiles(Path.GetDirectoryName(reloaded.FileSoundPath)));
+        }
+
+        [Fact]
+        public async Task APlayerStillPreparingPlaysOnceAndStops()
+        {
+            TestApp.Launch();
+            var player = TestApp.Get<IAudioManager>().AddAudioPlayer(4, TestApp.Wav(200), false);
+
+            player.Play();
+            player.Play();
+            var mediaPlayer = MediaPlayer.Active.Single();
+            await TestApp.WaitFor(() => mediaPlayer.IsPlaying);
+
+            player.Stop();
+            player.Play();
+            player.Stop();
+            await Task.Delay(50);
+            Assert.Empty(MediaPlayer.Active);
         }
     }
 }
