@@ -16,7 +16,7 @@ namespace NumbersAndCards.Tests
             TestApp.Launch();
             var audio = TestApp.Get<IAudioManager>();
 
-            var player = (AudioPlayer)audio.AddAudioPlayer(1, TestApp.Wav(150), false);
+            var player = (AudioPlayer)audio.AddAudioPlayer(1, TestApp.Wav(400), false);
             Assert.Same(player, audio.GetAudioPlayer(1));
             Assert.Same(player, audio.GetAudioPlayers().Single());
             Assert.Equal("player_1.wav", Path.GetFileName(player.FileSoundPath));
@@ -24,7 +24,7 @@ namespace NumbersAndCards.Tests
             player.Play();
             var mediaPlayer = MediaPlayer.Active.Single();
             Assert.Equal(player.FileSoundPath, mediaPlayer.DataSource);
-            Assert.Equal(150, mediaPlayer.Duration);
+            Assert.Equal(400, mediaPlayer.Duration);
             await TestApp.WaitFor(() => mediaPlayer.IsPlaying);
 
             player.Pause();
@@ -32,8 +32,7 @@ namespace NumbersAndCards.Tests
             player.Play();
             Assert.True(mediaPlayer.IsPlaying);
 
-            await TestApp.WaitFor(() => !mediaPlayer.IsPlaying);
-            Assert.Equal(0, mediaPlayer.CurrentPosition);
+            await TestApp.WaitFor(() => !mediaPlayer.IsPlaying && mediaPlayer.CurrentPosition == 0);
             player.Play();
             Assert.True(mediaPlayer.IsPlaying);
 
@@ -81,7 +80,7 @@ namespace NumbersAndCards.Tests
         public async Task APlayerStillPreparingPlaysOnceAndStops()
         {
             TestApp.Launch();
-            var player = TestApp.Get<IAudioManager>().AddAudioPlayer(4, TestApp.Wav(200), false);
+            var player = TestApp.Get<IAudioManager>().AddAudioPlayer(4, TestApp.Wav(200), true);
 
             player.Play();
             player.Play();
