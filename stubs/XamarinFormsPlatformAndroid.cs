@@ -194,6 +194,20 @@ namespace Xamarin.Forms.Platform.Android
         {
         }
 
+        /// <summary>
+        /// A disposed renderer lets go of its element.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && Element != null)
+            {
+                Element.PropertyChanged -= OnElementPropertyChanged;
+                Element.SetValue(Platform.RendererProperty, null);
+                Element = null;
+            }
+            base.Dispose(disposing);
+        }
+
         protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
         }

@@ -93,6 +93,8 @@ namespace NumbersAndCards.Droid.UIComponents
 
         public override bool OnTouchEvent(MotionEvent e)
         {
+            // After Dispose, return before touching the element or the base renderer.
+            if (isDisposed) { return true; }
             var draggableView = this.Element as DraggableView;
             // Multi-touch and disabled input go straight to the base handler without changing drag
             // state.
@@ -160,8 +162,6 @@ namespace NumbersAndCards.Droid.UIComponents
 
             try
             {
-                // After Dispose, return before touching the element or the base renderer.
-                if (isDisposed) { return true; }
                 if (draggableView.EnableDragging)
                 {
                     draggableView.UpdateDragPos(this.GetX(), this.GetY());

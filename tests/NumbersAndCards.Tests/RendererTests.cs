@@ -112,6 +112,11 @@ namespace NumbersAndCards.Tests
             Touch(view, MotionEventActions.Down, 150, 150);
             Touch(view, MotionEventActions.Up, 150, 150);
             Assert.Empty(events);
+
+            element.EnableInputEvent = true;
+            view.Dispose();
+            Touch(view, MotionEventActions.Down, 150, 150);
+            Assert.Empty(events);
         }
 
         [Fact]
