@@ -91,7 +91,7 @@ namespace NumbersAndCards.Droid.UIComponents
             TextPaint textPaint = new TextPaint(Android.Graphics.PaintFlags.AntiAlias | Android.Graphics.PaintFlags.LinearText);
             textPaint.SetStyle(Android.Graphics.Paint.Style.Fill);
             textPaint.TextAlign = Android.Graphics.Paint.Align.Center;
-            textPaint.TextSize = this.Control.TextSize / this.Resources.DisplayMetrics.Density;
+            textPaint.TextSize = this.Control.TextSize;
 
             // Wraps the text to width so its height can be compared with the available height.
             var staticLayout = new StaticLayout(this.Control.Text, textPaint, width, Android.Text.Layout.Alignment.AlignCenter, 1, 0, false);

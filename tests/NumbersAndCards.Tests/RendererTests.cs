@@ -138,6 +138,9 @@ namespace NumbersAndCards.Tests
             var fits = (ResizableLabelRenderer)Render(new ResizableLabel { Text = "Hi" });
             fits.Layout(0, 0, 100, 200);
             Assert.Equal(28, fits.Control.TextSize);
+
+            fits.Layout(0, 0, 100, 20);
+            Assert.Equal(15, fits.Control.TextSize);
         }
 
         [Fact]
