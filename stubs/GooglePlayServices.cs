@@ -49,6 +49,11 @@ namespace Android.Gms.Tasks
         public Java.Lang.Object Result { get; }
         public Java.Lang.Exception Exception { get; }
 
+        /// <summary>
+        /// The back end answers every call, so no task is canceled.
+        /// </summary>
+        public bool IsCanceled => false;
+
         public Task AddOnSuccessListener(IOnSuccessListener listener)
         {
             if (IsSuccessful)

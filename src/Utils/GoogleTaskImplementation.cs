@@ -38,6 +38,8 @@ namespace NumbersAndCards.Droid.Utils
             }
             else
             {
+                this.Exception = task.Exception as E;
+                this.IsCanceled = task.IsCanceled;
                 this.TaskCompletionSource.TrySetResult(false);
             }
             this.IsResolved = true;
