@@ -301,8 +301,8 @@ namespace NumbersAndCards.Droid.DependencyImpl
                 snapshotsClient.Open(savedDataFiles[scope], true, SnapshotsClient.ResolutionPolicyMostRecentlyModified)
                     .AddOnFailureListener(accountDataImplementation)
                     .AddOnSuccessListener(accountDataImplementation);
-                bool sucess = await accountDataImplementation.TaskCompletionSource.Task;
-                if (!sucess && accountDataImplementation.Exception != null)
+                bool opened = await accountDataImplementation.TaskCompletionSource.Task;
+                if (!opened && accountDataImplementation.Exception != null)
                 {
                     ApiException e = accountDataImplementation.Exception;
                     Crashes.TrackError(e, new Dictionary<string, string>()
@@ -311,7 +311,7 @@ namespace NumbersAndCards.Droid.DependencyImpl
                     });
                 }
 
-                if (sucess)
+                if (opened)
                 {
                     // Only the commit result is assigned to success, so a failed open gives false.
                     // Here a missing snapshot returns false directly.
@@ -482,8 +482,8 @@ namespace NumbersAndCards.Droid.DependencyImpl
                 snapshotsClient.Open(savedDataFiles[scope], true, SnapshotsClient.ResolutionPolicyMostRecentlyModified)
                     .AddOnFailureListener(accountDataImplementation)
                     .AddOnSuccessListener(accountDataImplementation);
-                bool sucess = await accountDataImplementation.TaskCompletionSource.Task;
-                if (!sucess && accountDataImplementation.Exception != null)
+                bool opened = await accountDataImplementation.TaskCompletionSource.Task;
+                if (!opened && accountDataImplementation.Exception != null)
                 {
                     ApiException e = accountDataImplementation.Exception;
                     Crashes.TrackError(e, new Dictionary<string, string>()
@@ -492,7 +492,7 @@ namespace NumbersAndCards.Droid.DependencyImpl
                     });
                 }
 
-                if (sucess)
+                if (opened)
                 {
                     if (!(accountDataImplementation.Result?.Data is SnapshotEntity entity))
                     {
