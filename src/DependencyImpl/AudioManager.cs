@@ -59,8 +59,7 @@ namespace NumbersAndCards.Droid.DependencyImpl
         public List<IAudioPlayer> GetAudioPlayers()
         {
             // Returns a copy, so callers cannot change the internal list.
-            var list = new List<IAudioPlayer>(audioPlayers);
-            return list;
+            return new List<IAudioPlayer>(audioPlayers);
         }
 
         public IAudioPlayer GetAudioPlayer(int id)

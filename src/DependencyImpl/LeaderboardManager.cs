@@ -48,7 +48,7 @@ namespace NumbersAndCards.Droid.DependencyImpl
             var result = await taskCallback.TaskCompletionSource.Task;
 
             if (!result && taskCallback.Exception != null)
-                Microsoft.AppCenter.Crashes.Crashes.TrackError(taskCallback.Exception, new System.Collections.Generic.Dictionary<string, string> { { "LEADERBOARD", LEADERBOARD_ID.ToString() }, { "LEADERBOARD_SCORE", score.ToString() } });
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(taskCallback.Exception, new System.Collections.Generic.Dictionary<string, string> { { "LEADERBOARD", LEADERBOARD_ID }, { "LEADERBOARD_SCORE", score.ToString() } });
             else
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("LEADERBOARD", new System.Collections.Generic.Dictionary<string, string>() { { "SCORE", score.ToString() } });
 

@@ -48,7 +48,7 @@ namespace NumbersAndCards.Droid.UIComponents
                 // twice.
                 this.LongClick -= HandleLongClick;
             }
-            if (e.NewElement == null) { return; };
+            if (e.NewElement == null) { return; }
             this.LongClick += HandleLongClick;
             (this.Element as DraggableView).RestorePositionCommand = new Command(
                 () =>
@@ -104,8 +104,7 @@ namespace NumbersAndCards.Droid.UIComponents
             }
             var touchX = e.RawX;
             var touchY = e.RawY;
-            var action = e.Action;
-            switch (action)
+            switch (e.Action)
             {
                 case MotionEventActions.Down:
                     this.SetOriginalCoords();
@@ -171,7 +170,7 @@ namespace NumbersAndCards.Droid.UIComponents
             catch (Exception ex)
             {
                 var dictionaryParams = new Dictionary<string, string>();
-                dictionaryParams.Add($"DRAGGABLE_VIEW_RENDERER_ONTOUCH", "OnTouch");
+                dictionaryParams.Add("DRAGGABLE_VIEW_RENDERER_ONTOUCH", "OnTouch");
                 Crashes.TrackError(ex, dictionaryParams);
             }
             return true;
